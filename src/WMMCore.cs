@@ -193,8 +193,10 @@ public class WMMOptions
 
                             break;
                         case "BiomeRespawnDelay":
-                            if (int.TryParse(value, out GameOptions.BiomeRespawnDelay))
+                            var biomeRespawnDelay = 100;
+                            if (int.TryParse(value, out biomeRespawnDelay))
                             {
+                                GameOptions.BiomeRespawnDelay = biomeRespawnDelay;
                                 // Values outside 10..100 are not clamped. They are reset to 100,
                                 // the default.
                                 if (GameOptions.BiomeRespawnDelay > 100 || GameOptions.BiomeRespawnDelay < 10)
@@ -203,8 +205,10 @@ public class WMMOptions
 
                             break;
                         case "HeatMap":
-                            if (int.TryParse(value, out GameOptions.HeatMap))
+                            var heatMap = 100;
+                            if (int.TryParse(value, out heatMap))
                             {
+                                GameOptions.HeatMap = heatMap;
                                 // Values outside 25..300 are reset to 100, the default.
                                 if (GameOptions.HeatMap > 300 || GameOptions.HeatMap < 25)
                                     GameOptions.HeatMap = 100;
