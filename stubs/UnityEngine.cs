@@ -26,17 +26,6 @@ namespace UnityEngine
 
         public float this[int _index]
         {
-            get
-            {
-                switch (_index)
-                {
-                    case 0: return r;
-                    case 1: return g;
-                    case 2: return b;
-                    case 3: return a;
-                    default: throw new IndexOutOfRangeException("Invalid Color index " + _index);
-                }
-            }
             set
             {
                 switch (_index)
