@@ -462,8 +462,9 @@ public class WMMOptions
     /// <summary>
     /// Tries the text as hex with '#' added first, then as-is (for named colours or text that
     /// already has '#'), and then as a comma list. The comma list fills channels by position, so
-    /// "1,0,0" sets r, g and b and keeps alpha from what the earlier parse attempts left. Any part
-    /// that is not an integer returns white.
+    /// "1,0,0" sets r, g and b and keeps alpha from what the earlier parse attempts left; parts
+    /// past the fourth are ignored. Any part that is not an integer, or text that is none of these
+    /// forms, returns white.
     /// </summary>
     private static Color GetColor(string color)
     {
@@ -475,7 +476,7 @@ public class WMMOptions
                 if (color.Contains(','))
                 {
                     var rgba = color.Split(',');
-                    for (var x = 0; x < rgba.Length; x++)
+                    for (var x = 0; x < rgba.Length && x < 4; x++)
                     {
                         var value = 0;
                         if (int.TryParse(rgba[x], out value))
@@ -485,6 +486,7 @@ public class WMMOptions
                         else return VideoOptions.CrosshairColorDefault;
                     }
                 }
+                else return VideoOptions.CrosshairColorDefault;
             }
         }
 

@@ -88,7 +88,7 @@ public class VideoOptionsFileTests : GameFolderTest
     [Theory]
     [InlineData("ff000033", "FF000033")]
     [InlineData("red", "FF0000FF")]
-    [InlineData("0,1,0,1", "00FF00FF")]
+    [InlineData("0,1,0,1,5", "00FF00FF")]
     [InlineData("1,x,0", "FFFFFFFF")]
     public void LoadingReadsTheSwitchesAndEachFormOfColour(string _color, string _expected)
     {
