@@ -154,30 +154,29 @@ public class WMMCoreHarmony
                 return true;
 
             var id = __instance.CustomAttributes.GetString(WMMGamePrefSelectorId);
-            var controlCombo = AccessTools.Field(typeof(XUiC_GamePrefSelector), "controlCombo").GetValue(__instance) as XUiC_ComboBoxList<XUiC_GamePrefSelector.GameOptionValue>;
             switch (id)
             {
                 case "WMMCityZombieMultiplier":
                     // Multiplier 1..5 maps to index 0..4, for example 3 gives index 2.
-                    controlCombo.SelectedIndex = WMMOptions.GameOptions.CityZombieMultiplier - 1;
+                    ___controlCombo.SelectedIndex = WMMOptions.GameOptions.CityZombieMultiplier - 1;
                     break;
                 case "WMMHeadShotOnly":
-                    controlCombo.SelectedIndex = WMMOptions.GameOptions.HeadShotOnly ? 1 : 0;
+                    ___controlCombo.SelectedIndex = WMMOptions.GameOptions.HeadShotOnly ? 1 : 0;
                     break;
                 case "WMMZombieRage":
-                    controlCombo.SelectedIndex = WMMOptions.GameOptions.ZombieRage ? 1 : 0;
+                    ___controlCombo.SelectedIndex = WMMOptions.GameOptions.ZombieRage ? 1 : 0;
                     break;
                 case "WMMWanderingHordeFrequency":
                     // Frequency 0..5 is used directly as the index.
-                    controlCombo.SelectedIndex = WMMOptions.GameOptions.WanderingHordeFrequency;
+                    ___controlCombo.SelectedIndex = WMMOptions.GameOptions.WanderingHordeFrequency;
                     break;
                 case "WMMWanderingHordeMultiplier":
-                    controlCombo.SelectedIndex = WMMOptions.GameOptions.WanderingHordeMultiplier - 1;
+                    ___controlCombo.SelectedIndex = WMMOptions.GameOptions.WanderingHordeMultiplier - 1;
                     break;
                 case "WMMBiomeRespawnDelay":
                     // Delay 100 gives index 0 and 10 gives index 9, for example 70 gives (100 -
                     // 70) / 10 = 3.
-                    controlCombo.SelectedIndex = (100 - WMMOptions.GameOptions.BiomeRespawnDelay) / 10;
+                    ___controlCombo.SelectedIndex = (100 - WMMOptions.GameOptions.BiomeRespawnDelay) / 10;
                     break;
                 case "WMMHeatMap":
                     // HeatMap values are looked up by IntValue, starting from element 1. If
