@@ -200,7 +200,7 @@ public class WMMOptions
                                 // Values outside 10..100 are not clamped. They are reset to 100,
                                 // the default.
                                 if (GameOptions.BiomeRespawnDelay > 100 || GameOptions.BiomeRespawnDelay < 10)
-                                    GameOptions.BiomeRespawnDelay = 100;
+                                    GameOptions.BiomeRespawnDelay = GameOptions.BiomeRespawnDelayDefault;
                             }
 
                             break;
@@ -211,7 +211,7 @@ public class WMMOptions
                                 GameOptions.HeatMap = heatMap;
                                 // Values outside 25..300 are reset to 100, the default.
                                 if (GameOptions.HeatMap > 300 || GameOptions.HeatMap < 25)
-                                    GameOptions.HeatMap = 100;
+                                    GameOptions.HeatMap = GameOptions.HeatMapDefault;
                             }
 
                             break;

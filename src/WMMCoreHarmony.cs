@@ -213,7 +213,7 @@ public class WMMCoreHarmony
             switch (id)
             {
                 case "WMMCityZombieMultiplier":
-                    __result = (controlCombo.Value.IntValue == 1);
+                    __result = (controlCombo.Value.IntValue == WMMOptions.GameOptions.CityZombieMultiplierDefault);
                     break;
                 case "WMMHeadShotOnly":
                     // HeadShotOnly counts as default when it is off, which is any value other than
@@ -224,16 +224,16 @@ public class WMMCoreHarmony
                     __result = (controlCombo.Value.IntValue == 1);
                     break;
                 case "WMMWanderingHordeFrequency":
-                    __result = (controlCombo.Value.IntValue == 0);
+                    __result = (controlCombo.Value.IntValue == WMMOptions.GameOptions.WanderingHordeFrequencyDefault);
                     break;
                 case "WMMWanderingHordeMultiplier":
-                    __result = (controlCombo.Value.IntValue == 1);
+                    __result = (controlCombo.Value.IntValue == WMMOptions.GameOptions.WanderingHordeMultiplierDefault);
                     break;
                 case "WMMBiomeRespawnDelay":
-                    __result = (controlCombo.Value.IntValue == 100);
+                    __result = (controlCombo.Value.IntValue == WMMOptions.GameOptions.BiomeRespawnDelayDefault);
                     break;
                 case "WMMHeatMap":
-                    __result = (controlCombo.Value.IntValue == 100);
+                    __result = (controlCombo.Value.IntValue == WMMOptions.GameOptions.HeatMapDefault);
                     break;
             }
 
