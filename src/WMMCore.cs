@@ -269,24 +269,24 @@ public class WMMOptions
                             VideoOptions.CrosshairColor = GetColor(value);
                             break;
                         case "ShowActivationText":
-                            var ShowActivationText = false;
-                            if (bool.TryParse(value, out ShowActivationText))
-                                VideoOptions.ShowActivationText = ShowActivationText;
+                            var showActivationText = false;
+                            if (bool.TryParse(value, out showActivationText))
+                                VideoOptions.ShowActivationText = showActivationText;
                             break;
                         case "ShowOnScreenSprites":
-                            var ShowOnScreenSprites = false;
-                            if (bool.TryParse(value, out ShowOnScreenSprites))
-                                VideoOptions.ShowOnScreenSprites = ShowOnScreenSprites;
+                            var showOnScreenSprites = false;
+                            if (bool.TryParse(value, out showOnScreenSprites))
+                                VideoOptions.ShowOnScreenSprites = showOnScreenSprites;
                             break;
                         case "ShowZombieHealthBar":
-                            var ShowZombieHealthBar = false;
-                            if (bool.TryParse(value, out ShowZombieHealthBar))
-                                VideoOptions.ShowZombieHealthBar = ShowZombieHealthBar;
+                            var showZombieHealthBar = false;
+                            if (bool.TryParse(value, out showZombieHealthBar))
+                                VideoOptions.ShowZombieHealthBar = showZombieHealthBar;
                             break;
                         case "ShowXPPopUp":
-                            var ShowXPPopUp = false;
-                            if (bool.TryParse(value, out ShowXPPopUp))
-                                VideoOptions.ShowXPPopUp = ShowXPPopUp;
+                            var showXPPopUp = false;
+                            if (bool.TryParse(value, out showXPPopUp))
+                                VideoOptions.ShowXPPopUp = showXPPopUp;
                             break;
                     }
                 }
@@ -468,10 +468,10 @@ public class WMMOptions
     /// </summary>
     private static Color GetColor(string color)
     {
-        var defaultColor = VideoOptions.CrosshairColorDefault;
-        if (!ColorUtility.TryParseHtmlString($"#{color}", out defaultColor))
+        var parsedColor = VideoOptions.CrosshairColorDefault;
+        if (!ColorUtility.TryParseHtmlString($"#{color}", out parsedColor))
         {
-            if (!ColorUtility.TryParseHtmlString(color, out defaultColor))
+            if (!ColorUtility.TryParseHtmlString(color, out parsedColor))
             {
                 if (color.Contains(','))
                 {
@@ -481,7 +481,7 @@ public class WMMOptions
                         var value = 0;
                         if (int.TryParse(rgba[x], out value))
                         {
-                            defaultColor[x] = float.Parse(rgba[x]);
+                            parsedColor[x] = float.Parse(rgba[x]);
                         }
                         else return VideoOptions.CrosshairColorDefault;
                     }
@@ -490,6 +490,6 @@ public class WMMOptions
             }
         }
 
-        return defaultColor;
+        return parsedColor;
     }
 }
